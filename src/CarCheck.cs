@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Trigger on the route that adds a point per car entering it during play.
+/// </summary>
+public class CarCheck : MonoBehaviour {
+	public CarCheck () {
+	}
+
+	private void Start () {
+	}
+
+	private void OnTriggerEnter (Collider coll) {
+		GameObject go = coll.gameObject;
+		int layer = go.layer;
+		if (layer == GameManager.CarLayerId && GameManager.Instance.GameState == GameManager.EnState.Playing) {
+			GameManager.Instance.IncreaseScore();
+		}
+	}
+}

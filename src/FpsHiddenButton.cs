@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Toggles the FPS counter on a double-click message sent to this object.
+/// </summary>
+public class FpsHiddenButton : MonoBehaviour {
+	public GameObject FpsCounter;
+
+	public FpsHiddenButton () {
+	}
+
+	private void OnDoubleClick () {
+		FpsCounter.SetActive(!FpsCounter.activeSelf);
+	}
+}
