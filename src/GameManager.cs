@@ -15,7 +15,7 @@ public class GameManager : MonoBehaviour {
 	private static GameManager mInstance;
 
 	public enum EnState {
-		Intro,
+		Initial,
 		Playing,
 		Paused,
 		GameOver

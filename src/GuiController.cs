@@ -173,6 +173,7 @@ public class GuiController : MonoBehaviour
     {
         if (mBannerView != null)
         {
+            mBannerView.Hide();
         }
     }
 
