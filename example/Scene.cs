@@ -206,7 +206,7 @@ public class Scene
         }
         Console.WriteLine("buttons: " + string.Join(" ", shown));
         Console.WriteLine("fades: intro " + Fade(Gui.SpriteIntro) + ", dark " + Fade(Gui.SpriteDark) + ", in-game " + Fade(Gui.SpriteInGameFade));
-        Console.WriteLine("tip window scale " + Gui.TipWindow.transform.localScale.x.ToString("F2", CultureInfo.InvariantCulture) + (Gui.LabelQuitConfirmation.activeSelf ? ", quit hint: press Back again to quit" : ""));
+        Console.WriteLine("tip window scale " + Gui.TipWindow.transform.localScale.x.ToString("F2", CultureInfo.InvariantCulture) + (Gui.LabelQuitConfirmation.activeSelf ? ", quit hint shown" : ""));
         if (mFpsCounter.activeSelf)
         {
             Console.WriteLine("fps label: " + mFpsCounter.GetComponent<UILabel>().text);

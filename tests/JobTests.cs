@@ -79,7 +79,9 @@ public class JobTests
     {
         var game = new Launch(firstRun: false);
         var effect = game.Scene.Roar.SelectCarEffect;
-        Assert.Equal("", game.Tap(game.Scene.Cars.First(car => car.IsCarActive)));
+        var home = effect.transform.parent;
+        game.Tap(game.Scene.Cars.First(car => car.IsCarActive));
+        Assert.Same(home, effect.transform.parent);
         game.Start();
         game.Do("wait 2");
         var tapped = game.Scene.Cars.First(car => car.IsCarActive && car.Speed > 7);
@@ -140,14 +142,27 @@ public class JobTests
             return Vector3.Distance(car.transform.position, point.position - point.forward * (index % 2 == 0 ? 10 : 18));
         }
         game.Start();
-        Assert.True(game.Until(() => game.Is(EnState.GameOver), 40));
+        var cars = game.Scene.Cars;
+        var driven = new float[cars.Count];
+        var last = cars.Select(c => c.transform.position).ToArray();
+        Assert.True(game.Until(() =>
+        {
+            for (int i = 0; i < cars.Count; i++)
+            {
+                float step = Vector3.Distance(last[i], last[i] = cars[i].transform.position);
+                driven[i] += step < 2 ? step : 0;
+            }
+            return game.Is(EnState.GameOver);
+        }, 40));
 
-        game.Do("wait 2.5", "click restart");
+        var car = cars[System.Array.IndexOf(driven, driven.Max())];
+        game.Do("wait 2.5");
+        var stoppedAt = car.transform.position;
+        game.Do("click restart", "wait 0.2");
         Assert.False(game.Scene.Gui.GameOverMenu.activeSelf);
-        var car = game.Scene.Cars.Where(c => c.gameObject.activeSelf).OrderBy(FromStart).Last();
-        float before = FromStart(car);
-        game.Do("wait 1");
-        Assert.True(FromStart(car) < before - 10);
+        Assert.True(Vector3.Distance(stoppedAt, car.transform.position) < 3);
+        game.Do("wait 0.8");
+        Assert.True(Vector3.Distance(stoppedAt, car.transform.position) > 10);
         Assert.True(game.Is(EnState.GameOver));
 
         Assert.True(game.Until(() => game.Is(EnState.Playing), 15));

@@ -63,11 +63,13 @@ public class RuleTests
         var points = RoadManager.Instance.SpawnPoints;
         var used = new List<int>();
         var spawned = new HashSet<CarAI>();
+        // Each car spawned is taken 50 on at once, so that no point stays taken by a car.
         bool Record()
         {
             foreach (var car in game.Scene.Cars.Where(c => c.IsCarActive && spawned.Add(c)))
             {
                 used.Add(Enumerable.Range(0, points.Length).OrderBy(i => Vector3.Distance(points[i].position, car.transform.position)).First());
+                car.transform.position += car.transform.forward * 50;
             }
             return false;
         }
@@ -166,9 +168,9 @@ public class RuleTests
         Assert.Equal("", Round(false, 120, 181));
         Assert.Equal(120, Registry.BestScore);
         Assert.Equal("signed in\nscore 4 reported to leaderboard_saved_cars\n", Round(true, 4, 59.5f));
-        Assert.Equal("signed in\nscore 50 reported to leaderboard_saved_cars\nachievement achievement_save_5_cars unlocked\n"
-            + "achievement achievement_save_50_cars unlocked\nachievement achievement_survive_1_min unlocked\n", Round(true, 50, 179.5f));
-        Assert.EndsWith("achievement achievement_save_120_cars unlocked\nachievement achievement_survive_1_min unlocked\n"
+        Assert.Equal("signed in\nscore 49 reported to leaderboard_saved_cars\nachievement achievement_save_5_cars unlocked\n"
+            + "achievement achievement_survive_1_min unlocked\n", Round(true, 49, 179.5f));
+        Assert.EndsWith("achievement achievement_save_50_cars unlocked\nachievement achievement_save_120_cars unlocked\nachievement achievement_survive_1_min unlocked\n"
             + "achievement achievement_survive_3_min unlocked\n", Round(true, 120, 180.5f));
     }
 

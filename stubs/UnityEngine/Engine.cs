@@ -41,9 +41,17 @@ namespace UnityEngine
             HasQuit = false;
         }
 
+        /// <summary>
+        /// One frame at Application.targetFrameRate, 30 while it is unset.
+        /// </summary>
+        static float FrameSeconds
+        {
+            get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); }
+        }
+
         public static void Frame()
         {
-            float step = 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30);
+            float step = FrameSeconds;
             FrameCount++;
             Time.UnscaledNow += step;
             Time.deltaTime = step * Time.timeScale;
@@ -76,8 +84,7 @@ namespace UnityEngine
 
         public static void Run(float seconds)
         {
-            float step = 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30);
-            for (int i = (int)Math.Round(seconds / step); i > 0 && !HasQuit; i--)
+            for (int i = (int)Math.Round(seconds / FrameSeconds); i > 0 && !HasQuit; i--)
             {
                 Frame();
             }
@@ -112,13 +119,13 @@ namespace UnityEngine
             {
                 if (component is MonoBehaviour behaviour)
                 {
-                    if (active && !Wake(behaviour) && behaviour.enabled)
-                    {
-                        Call(behaviour, "OnEnable");
-                    }
-                    else if (!active)
+                    if (!active)
                     {
                         behaviour.StopAllCoroutines();
+                    }
+                    else if (!Wake(behaviour) && behaviour.enabled)
+                    {
+                        Call(behaviour, "OnEnable");
                     }
                 }
             }
