@@ -66,8 +66,7 @@ public class Scene
 
         var roar = new GameObject("MiscRoar");
         Roar = roar.AddComponent<MiscRoar>();
-        Roar.CrashEffect = Child("CrashEffect", roar);
-        Roar.CrashEffect.SetActive(false);
+        Roar.CrashEffect = Child("CrashEffect", roar, false);
         Roar.SelectCarEffect = Child("SelectCarEffect", roar).AddComponent<ParticleSystem>();
         Roar.SelectCarEffect2 = Child("SelectCarEffect2", Roar.SelectCarEffect.gameObject).AddComponent<ParticleSystem>();
         Roar.SoundHornShort1 = new AudioClip { name = "horn" };
