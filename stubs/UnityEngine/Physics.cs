@@ -187,15 +187,23 @@ namespace UnityEngine
             }
 
             var colliders = Object.FindObjectsOfType<Collider>();
+            var bodies = new Rigidbody[colliders.Length];
+            var mins = new Vector3[colliders.Length];
+            var maxs = new Vector3[colliders.Length];
+            for (int i = 0; i < colliders.Length; i++)
+            {
+                bodies[i] = colliders[i].attachedRigidbody;
+                colliders[i].WorldBox(out mins[i], out maxs[i]);
+            }
+
             var overlapping = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Length; i++)
             {
                 for (int j = i + 1; j < colliders.Length; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    Rigidbody bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
-                    a.WorldBox(out var minA, out var maxA);
-                    b.WorldBox(out var minB, out var maxB);
+                    Rigidbody bodyA = bodies[i], bodyB = bodies[j];
+                    Vector3 minA = mins[i], maxA = maxs[i], minB = mins[j], maxB = maxs[j];
                     bool overlap = bodyA != bodyB;
                     for (int axis = 0; axis < 3; axis++)
                     {
@@ -218,8 +226,9 @@ namespace UnityEngine
                     else
                     {
                         var point = new Vector3(Middle(minA.x, maxA.x, minB.x, maxB.x), Middle(minA.y, maxA.y, minB.y, maxB.y), Middle(minA.z, maxA.z, minB.z, maxB.z));
-                        Collide(bodyA, b, bodyB, point, Separation(minA, maxA, minB, maxB));
-                        Collide(bodyB, a, bodyA, point, -Separation(minA, maxA, minB, maxB));
+                        var normal = Separation(minA, maxA, minB, maxB);
+                        Collide(bodyA, b, bodyB, point, normal);
+                        Collide(bodyB, a, bodyA, point, -normal);
                     }
                 }
             }
