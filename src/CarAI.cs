@@ -367,8 +367,9 @@ public class CarAI : MonoBehaviour {
 	private IEnumerator RewindCoroutine () {
 		mRewinding = true;
 		bool oldValue = Rigidbody.isKinematic;
-		// The vehicle controller is switched off so it does not fight the poses written each
-		// frame.
+		// The body is made kinematic and the vehicle controller switched off so that neither
+		// physics nor the controller fights the poses written each frame.
+		Rigidbody.isKinematic = true;
 		mVehicleController.enabled = false;
 
 		for (int i = mHistory.Count - 1; i >= 0; i--) {

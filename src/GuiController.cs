@@ -39,7 +39,7 @@ public class GuiController : MonoBehaviour
     /// the label.
     /// </summary>
     int mScoreOld = -1;
-    float mBackPressedTime;
+    float mBackPressedTime = float.NegativeInfinity;
     /// <summary>
     /// Static so the loaded interstitial outlives this component, like the banner below.
     /// </summary>
