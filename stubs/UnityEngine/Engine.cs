@@ -13,7 +13,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         internal static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
-        static readonly Dictionary<(Type, string), MethodInfo> sMethods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> sMethods = new Dictionary<(Type, string, int), MethodInfo>();
 
         /// <summary>
         /// Set once Application.Quit is called.
@@ -183,16 +183,17 @@ namespace UnityEngine
 
         static void Call(MonoBehaviour behaviour, string methodName, params object[] args)
         {
-            var key = (behaviour.GetType(), methodName);
+            var key = (behaviour.GetType(), methodName, args.Length);
             if (!sMethods.TryGetValue(key, out var method))
             {
                 method = key.Item1.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (method != null && method.GetParameters().Length != args.Length)
+                {
+                    method = null;
+                }
                 sMethods[key] = method;
             }
-            if (method != null && method.GetParameters().Length == args.Length)
-            {
-                method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
-            }
+            method?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
         }
     }
 

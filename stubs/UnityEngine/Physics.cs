@@ -306,8 +306,7 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position)
         {
             var right = transform.rotation * new Vector3(1, 0, 0);
-            var up = transform.rotation * Vector3.up;
-            return new Ray(transform.position + right * (position.x - 120) + up * (position.y - 120), transform.forward);
+            return new Ray(transform.position + right * (position.x - 120) + transform.up * (position.y - 120), transform.forward);
         }
     }
 }
