@@ -36,7 +36,7 @@ public class CarAI : MonoBehaviour {
 
 	private struct PosRot {
 		public Vector3 Position;
-		public Quaternion Roatition;
+		public Quaternion Rotation;
 	}
 
 	private List<PosRot> mHistory;
@@ -154,7 +154,7 @@ public class CarAI : MonoBehaviour {
 		if (saving) {
 			PosRot record;
 			record.Position = transform.position;
-			record.Roatition = transform.rotation;
+			record.Rotation = transform.rotation;
 			mHistory.Add(record);
 		}
 	}
@@ -374,7 +374,7 @@ public class CarAI : MonoBehaviour {
 
 		for (int i = mHistory.Count - 1; i >= 0; i--) {
 			transform.position = mHistory[i].Position;
-			transform.rotation = mHistory[i].Roatition;
+			transform.rotation = mHistory[i].Rotation;
 			yield return null;
 
 			// A new round starting mid-rewind stops the replay at once and gives control back.
