@@ -85,7 +85,7 @@ public class CarAI : MonoBehaviour {
 			float avg = total / LastBrakeValuesCount;
 			// Averaged over the last ten frames: lights show once more than a quarter of full
 			// braking is sustained, e.g. three full-brake frames out of ten gives 0.3.
-			StopLights.SetActive((avg > 0.25f));
+			StopLights.SetActive(avg > 0.25f);
 		}
 
 		// Inactive cars and all cars after game over hold full brake; this runs after the light
@@ -208,8 +208,7 @@ public class CarAI : MonoBehaviour {
 		}
 		mStopCount++;
 		// Each further stop is shorter: 4 s, then 2 s, then about 1.33 s.
-		float ticket = 4f / mStopCount;
-		mUserStoppedTimer = Time.time + ticket;
+		mUserStoppedTimer = Time.time + 4f / mStopCount;
 		return true;
 	}
 
@@ -234,9 +233,7 @@ public class CarAI : MonoBehaviour {
 	}
 
 	private void OnCollisionEnter (Collision collision) {
-		GameObject go = collision.gameObject;
-		int layer = go.layer;
-		if (layer == GameManager.CarLayerId && GameManager.Instance.GameState == GameManager.EnState.Playing) {
+		if (collision.gameObject.layer == GameManager.CarLayerId && GameManager.Instance.GameState == GameManager.EnState.Playing) {
 			GameManager.Instance.GameOver();
 			MiscRoar.Instance.PlayCrashEffect(collision.contacts[0].point);
 			// Impact strength is the closing speed along the contact normal times this car's mass;

@@ -11,9 +11,7 @@ public class CarCheck : MonoBehaviour {
 	}
 
 	private void OnTriggerEnter (Collider coll) {
-		GameObject go = coll.gameObject;
-		int layer = go.layer;
-		if (layer == GameManager.CarLayerId && GameManager.Instance.GameState == GameManager.EnState.Playing) {
+		if (coll.gameObject.layer == GameManager.CarLayerId && GameManager.Instance.GameState == GameManager.EnState.Playing) {
 			GameManager.Instance.IncreaseScore();
 		}
 	}

@@ -37,9 +37,7 @@ public class HudFps : MonoBehaviour
         if (timeleft <= 0.0)
         {
             float fps = accum / frames;
-            string format = string.Format("{0:F2} FPS", fps);
-
-            mFpsText.text = format;
+            mFpsText.text = string.Format("{0:F2} FPS", fps);
             timeleft = updateInterval;
             accum = 0.0f;
             frames = 0;
