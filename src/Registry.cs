@@ -79,7 +79,7 @@ public static class Registry
         // Uses a default of 1, so a missing value means auto sign-in is on. Only exactly 1 counts
         // as true.
         var tempInt = EncoderDecoder.DecodeInt(encoded, 1);
-        AutoSignIn = tempInt == 1 ? true : false;
+        AutoSignIn = tempInt == 1;
 
         encoded = PlayerPrefs.GetString(KeySoundFX);
         SoundFX = EncoderDecoder.DecodeFloat(encoded, DefaultSoundFX);
@@ -94,16 +94,16 @@ public static class Registry
         // A missing value defaults to first run. Any value other than 1 means the game has run
         // before.
         tempInt = EncoderDecoder.DecodeInt(encoded, DefaultIsGameFirstRun ? 1 : 0);
-        IsGameFirstRun = tempInt == 1 ? true : false;
+        IsGameFirstRun = tempInt == 1;
 
         encoded = PlayerPrefs.GetString(KeyKilledEntityCount);
-        KilledEntityCount = EncoderDecoder.DecodeInt(encoded, (int)0);
+        KilledEntityCount = EncoderDecoder.DecodeInt(encoded, 0);
         
         encoded = PlayerPrefs.GetString(KeyKilledHeadShotEntityCount);
-        KilledHeadShotEntityCount = EncoderDecoder.DecodeInt(encoded, (int)0);
+        KilledHeadShotEntityCount = EncoderDecoder.DecodeInt(encoded, 0);
         
         encoded = PlayerPrefs.GetString(KeyKilledOverShotEntityCount);
-        KilledOverShotEntityCount = EncoderDecoder.DecodeInt(encoded, (int)0);
+        KilledOverShotEntityCount = EncoderDecoder.DecodeInt(encoded, 0);
     }
 
     static void SaveToPlayerPrefs()
