@@ -39,9 +39,9 @@ public class InputTap : MonoBehaviour
         Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 
         RaycastHit hit;
-        // Casts up to 500 units against layer mask 2048 only, and expects the hit collider's
+        // Casts up to 500 units against the car tap layer only, and expects the hit collider's
         // parent to hold the CarAI.
-        if (Physics.Raycast(ray, out hit, 500, 2048))
+        if (Physics.Raycast(ray, out hit, 500, 1 << GameManager.CarTapLayerId))
         {
             var car = hit.collider.gameObject.transform.parent.GetComponent<CarAI>();
             if (null != car)

@@ -72,8 +72,8 @@ public static class Registry
     static void LoadFromPlayerPrefs()
     {
         var encoded = PlayerPrefs.GetString(KeyGameVersion);
-        // Decoded but not used when loading. Save always writes 8.
-        var gameVersion = EncoderDecoder.DecodeInt(encoded, 8);
+        // Decoded but not used when loading. Save always writes GameManager.GameVersion.
+        var gameVersion = EncoderDecoder.DecodeInt(encoded, GameManager.GameVersion);
 
         encoded = PlayerPrefs.GetString(KeyAutoSignIn);
         // Uses a default of 1, so a missing value means auto sign-in is on. Only exactly 1 counts
@@ -108,7 +108,7 @@ public static class Registry
 
     static void SaveToPlayerPrefs()
     {
-        var encoded = EncoderDecoder.EncodeInt(8);
+        var encoded = EncoderDecoder.EncodeInt(GameManager.GameVersion);
         PlayerPrefs.SetString(KeyGameVersion, encoded);
 
         encoded = EncoderDecoder.EncodeInt(AutoSignIn ? 1 : 0);

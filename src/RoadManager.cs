@@ -165,13 +165,13 @@ public class RoadManager : MonoBehaviour
             var point = SpawnPoints[index];
 
             // Check for a car in the spawn point
-            if (Physics.Raycast(point.position + new Vector3(0, 10, 0), -point.up, 20f, 256))
+            if (Physics.Raycast(point.position + new Vector3(0, 10, 0), -point.up, 20f, 1 << GameManager.CarLayerId))
             {
                 continue;
             }
 
             // Check for a car in front view
-            if (Physics.Raycast(point.position + new Vector3(0, 1, 0), point.forward, 15f, 256))
+            if (Physics.Raycast(point.position + new Vector3(0, 1, 0), point.forward, 15f, 1 << GameManager.CarLayerId))
             {
                 continue;
             }
