@@ -17,10 +17,10 @@ public static class EncoderDecoder {
         return XOREncoderDecoder.Encode(data, password);
     }
 
-    public static string Decode(string data, string defaut) {
+    public static string Decode(string data, string defaultValue) {
         string returnValue = XOREncoderDecoder.Decode(data, password);
         if (string.IsNullOrEmpty(returnValue)) {
-            return defaut;
+            return defaultValue;
         }
         return returnValue;
     }

@@ -188,12 +188,12 @@ public class GuiController : MonoBehaviour
             Registry.IsGameFirstRun = false;
             // The tip coroutine keeps the tip open while this flag stays true. The flag is also
             // shared with ShowTip.
-            mTipTrendShow = true;
+            mKeepTipOpen = true;
             StartCoroutine(ShowTipCoroutine());
         }
     }
 
-    bool mTipTrendShow;
+    bool mKeepTipOpen;
     /// <summary>
     /// Works as a toggle. If the tip window is already scaled up, it clears the flag so the running
     /// coroutine closes it. Otherwise it opens the tip.
@@ -202,11 +202,11 @@ public class GuiController : MonoBehaviour
     {
         if (TipWindow.transform.localScale.x != 0f)
         {
-            mTipTrendShow = false;
+            mKeepTipOpen = false;
             return;
         }
 
-        mTipTrendShow = true;
+        mKeepTipOpen = true;
         TipWindowLabel.text = "Traffic needs your help!\nStop cars by tapping on them.";
         StartCoroutine(ShowTipCoroutine());
     }
@@ -275,7 +275,7 @@ public class GuiController : MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps the tip open for up to 5.5 seconds of scaled time, or until mTipTrendShow is cleared,
+    /// Keeps the tip open for up to 5.5 seconds of scaled time, or until mKeepTipOpen is cleared,
     /// then plays the scale tween in reverse.
     /// </summary>
     IEnumerator ShowTipCoroutine()
@@ -286,7 +286,7 @@ public class GuiController : MonoBehaviour
             float time = 0;
             while (time < 5.5f)
             {
-                if (!mTipTrendShow)
+                if (!mKeepTipOpen)
                 {
                     break;
                 }
