@@ -4,9 +4,6 @@ using UnityEngine;
 /// Trigger on the route that adds a point per car entering it during play.
 /// </summary>
 public class CarCheck : MonoBehaviour {
-	public CarCheck () {
-	}
-
 	private void Start () {
 	}
 

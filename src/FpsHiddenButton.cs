@@ -6,9 +6,6 @@ using UnityEngine;
 public class FpsHiddenButton : MonoBehaviour {
 	public GameObject FpsCounter;
 
-	public FpsHiddenButton () {
-	}
-
 	private void OnDoubleClick () {
 		FpsCounter.SetActive(!FpsCounter.activeSelf);
 	}

@@ -24,9 +24,6 @@ public class GameManager : MonoBehaviour {
 
 	private float mStartTime;
 
-	public GameManager () {
-	}
-
 	public static GameManager Instance {
 		get { return mInstance; }
 	}
